@@ -58,6 +58,11 @@ namespace EvleLin
     {
         unsafe private SYDAZO.VProber* _NativeProber;
 
+        public unsafe VProber(String url)
+        {
+            this._NativeProber = Nativemethods.new_VProber(url);
+        }
+
         unsafe private void ReleaseUnmanagedResources()
         {
             SYDAZO.VProber*  __nativePointer = this._NativeProber;
