@@ -287,6 +287,7 @@ namespace EvleLin
 
     public class Transcoder: IDisposable
     {
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameterTranscode
         {
             public long start_time_percent = -1L;
@@ -325,6 +326,7 @@ namespace EvleLin
             public IntPtr error_handler_user_data;
             public IntPtr stoped_callback_user_data;
         } 
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameterTranscodeInternalIO: InitParameterTranscode
         {
             public String out_url;
@@ -343,6 +345,7 @@ namespace EvleLin
             public String point_color;
         }
 
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameterTranscodeCustomIO: InitParameterTranscode
         {
             public String out_format_name;
@@ -350,6 +353,7 @@ namespace EvleLin
             public IntPtr remux_data_user_data;
         }
 
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameterCopy
         {
             public String in_major_url;
@@ -372,12 +376,14 @@ namespace EvleLin
             public IntPtr error_handler_user_data;
             public IntPtr stoped_callback_user_data;
         }
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameterCopyCustomIO : InitParameterCopy
         {
             public String out_format_name;
             public RemuxDataCallback remux_data_callback;
             public IntPtr remux_data_user_data;
         }
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameterCopyInternalIO : InitParameterCopy
         {
             public String out_major_url;
@@ -385,6 +391,31 @@ namespace EvleLin
         }
 
         unsafe private SYDAZO.Transcoder* _NativeTranscoder;
+        private object _Parameter;
+
+        public unsafe Transcoder(InitParameterTranscodeInternalIO param)
+        {
+            this._Parameter = param;
+            this._NativeTranscoder = Nativemethods.new_Transcoder(param);
+        }
+
+        public unsafe Transcoder(InitParameterTranscodeCustomIO param)
+        {
+            this._Parameter = param;
+            this._NativeTranscoder = Nativemethods.new_Transcoder(param);
+        }
+
+        public unsafe Transcoder(InitParameterCopyInternalIO param)
+        {
+            this._Parameter = param;
+            this._NativeTranscoder = Nativemethods.new_Transcoder(param);
+        }
+
+        public unsafe Transcoder(InitParameterCopyCustomIO param)
+        {
+            this._Parameter = param;
+            this._NativeTranscoder = Nativemethods.new_Transcoder(param);
+        }
 
         unsafe private void ReleaseUnmanagedResources()
         {
