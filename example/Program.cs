@@ -28,7 +28,6 @@ var param = new Transcoder.InitParameterTranscodeInternalIO
     out_url = args[1],
     open_callback = (code, desc, _) => Console.WriteLine($"open: {opened = code} {Marshal.PtrToStringUTF8(desc)}"),
     position_callback = (position, _) => Console.Write($"\rposition: {position} ms"),
-    error_hander = (code, desc, _) => Console.WriteLine($"\n{code}: {Marshal.PtrToStringUTF8(desc)}"),
     stoped_callback = _ => done.Set(),
 };
 using (var transcoder = new Transcoder(param))

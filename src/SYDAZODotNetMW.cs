@@ -144,6 +144,7 @@ namespace EvleLin
 
     public class  Player: IDisposable
     {
+        [StructLayout(LayoutKind.Sequential)]
         public class InitParameter
         {
             public int aspect_ratio_num = 1;
@@ -221,6 +222,13 @@ namespace EvleLin
         }
 
         unsafe private SYDAZO.Player* _NativePlayer;
+        private InitParameter _Parameter;
+
+        public unsafe Player(InitParameter param)
+        {
+            this._Parameter = param;
+            this._NativePlayer = Nativemethods.new_Player(param);
+        }
 
         unsafe private void ReleaseNative()
         {

@@ -1,9 +1,7 @@
-/* Stand-in for the SYDAZO native video SDK, which cannot be had: it exports the calls that
-   src/Nativemethods.cs declares and hands the media work on to libavformat. GPUs (a device) are the
-   names in the environment variable SYDAZO_GPUS, split on ';'. The transcoder remuxes the packets
-   unchanged: re-encoding, drawing (OSD, overlays) and the UAV's camera are not rebuilt; their calls are
-   recorded (StandIn_LastCall) and printed on stderr. */
+/* Stand-in for the SYDAZO native video SDK, which cannot be had: it exports what src/Nativemethods.cs
+   declares and hands the media work on to libavformat. README.md says what it does and does not do. */
 #include <libavformat/avformat.h>
+#include <errno.h>
 #include <pthread.h>
 #include <stdarg.h>
 #include <stdio.h>
@@ -48,14 +46,14 @@ VProber *new_VProber(const char *url)
 }
 int64_t GetDuration(VProber *prober) { return prober->duration; }
 int64_t GetBitrate(VProber *prober) { return prober->bitrate; }
-void Instance_VProber_Dtor(VProber *prober) { (void)prober; }
+void Instance_VProber_Dtor(VProber *prober) { }
 
-/* The engine's built-in metadata plugins (enums as in src/Enums.cs); an index past the count gives -1. */
-static const int assemblies[] = { 0 /* SEI */, 1 /* KLV */ }, providers[] = { 0 /* Stream */, 1 /* GroundControl */ };
+/* The engine's built-in metadata plugins, in the order of the enums: the assemblies SEI and KLV, the
+   providers Stream and GroundControl; an index past the count gives -1. */
 int PluginUtils_GetMetaDataAssemblyCount(void) { return 2; }
-int PluginUtils_GetMetaDataAssemblyType(int index) { return index >= 0 && index < 2 ? assemblies[index] : -1; }
+int PluginUtils_GetMetaDataAssemblyType(int index) { return index >= 0 && index < 2 ? index : -1; }
 int PluginUtils_GetMetaDataProviderCount(void) { return 2; }
-int PluginUtils_GetMetaDataProviderType(int index) { return index >= 0 && index < 2 ? providers[index] : -1; }
+int PluginUtils_GetMetaDataProviderType(int index) { return index >= 0 && index < 2 ? index : -1; }
 
 /* The parameter objects as the .NET marshaller hands them over, field for field (bool as int). */
 enum { Success, OpenInputFailed, OpenOutputFailed, StreamError };
@@ -119,14 +117,40 @@ struct CopyCustomIO {
     void *remux_data_user_data;
 };
 struct CopyInternalIO { struct Copy base; char *out_major_url, *out_sub_url; };
+struct PlayerInit {
+    int aspect_ratio_num, aspect_ratio_den;
+    char *uav_id;
+    int have_major_stream, have_sub_stream;
+    char *major_url, *sub_url, *ground_control_remote_addr;
+    uint16_t ground_control_remote_port;
+    int device_index;
+    void *window_handle;
+    int language, osd_flags, rtsp_transport_protocol, screw_slant_correction_flag, coord_diaplay_model,
+        gun_target_display_model, launch_coord_system_type, target_coord_system_type;
+    double launch_coord_lon, launch_coord_lat, launch_coord_hmsl, coord_model_target_coord_lon,
+        coord_model_target_coord_lat, coord_model_target_coord_hmsl, target_coord_lon, target_coord_lat,
+        target_coord_hmsl, shooting_angle;
+    open_cb open_callback, gb_send_rtp_open_callback, error_handler;
+    void *additional_data_callback, *hd_snapshot_data_callback, *sd_snapshot_data_callback;
+    user_cb stop_callback;
+    void *open_user_data, *gb_send_rtp_open_user_data, *error_handler_user_data, *additional_data_user_data,
+        *hd_snapshot_data_user_data, *sd_snapshot_data_user_data, *stop_user_data;
+    int ar_isvisible;
+    char *camera_ConfigFile;
+    void *vetor_ConfigFile;
+    char *styletable_TxtFile;
+    int is_draw_name, is_draw_line, is_draw_point, is_set_name_color, is_set_line_color, is_set_point_color;
+    char *name_color, *line_color, *point_color;
+};
 
-/* A running job: one or two inputs, each with its output, read packet by packet on a worker thread. */
+/* A running job: one or two inputs, each with its output (none for a player), read packet by packet on a worker thread. */
 typedef struct Job Job;
 typedef struct { AVFormatContext *ic, *oc; char *url; int eof; Job *job; } Stream;
 struct Job {
     Stream stream[2];
-    int count, paused, stop;
+    int count, paused, stop, player;
     int64_t duration, position, framerate, start, end; /* start and end: percent until the job starts */
+    int64_t begin; /* when the worker started, in ms of CLOCK_REALTIME */
     pthread_t thread;
     pthread_mutex_t mutex;
     pthread_cond_t cond;
@@ -195,12 +219,16 @@ static void close_job(Job *job)
     }
 }
 
-/* Waits while the job is paused; answers whether it is to stop. */
-static int hold(Job *job)
+/* Waits while the job is paused, and a player until the position's time has come; answers whether it is to stop. */
+static int hold(Job *job, int64_t position)
 {
+    int64_t due = job->begin + position;
+    struct timespec at = { due / 1000, due % 1000 * 1000000 };
     pthread_mutex_lock(&job->mutex);
     while (job->paused && !job->stop)
         pthread_cond_wait(&job->cond, &job->mutex);
+    while (job->player && !job->stop && pthread_cond_timedwait(&job->cond, &job->mutex, &at) != ETIMEDOUT)
+        ;
     int stop = job->stop;
     pthread_mutex_unlock(&job->mutex);
     return stop;
@@ -212,6 +240,9 @@ static void *work(void *arg)
     Job *job = arg;
     AVPacket *packet = av_packet_alloc();
     int error = 0;
+    struct timespec now;
+    clock_gettime(CLOCK_REALTIME, &now);
+    job->begin = now.tv_sec * 1000 + now.tv_nsec / 1000000;
     for (int live = 1; live;) {
         live = 0;
         for (int i = 0; i < job->count; i++) {
@@ -219,13 +250,13 @@ static void *work(void *arg)
             if (stream->eof || (stream->eof = av_read_frame(stream->ic, packet) < 0))
                 continue;
             live = 1;
-            if (hold(job))
-                goto done;
             AVStream *st = stream->ic->streams[packet->stream_index];
             int64_t ts = packet->pts != AV_NOPTS_VALUE ? packet->pts : packet->dts;
             int64_t position = ts == AV_NOPTS_VALUE ? job->position
                 : av_rescale_q(ts, st->time_base, (AVRational){1, 1000})
                     - (stream->ic->start_time == AV_NOPTS_VALUE ? 0 : stream->ic->start_time / 1000);
+            if (hold(job, position))
+                goto done;
             if (position >= job->end)
                 stream->eof = 1;
             if (position < job->start || position >= job->end) {
@@ -242,6 +273,10 @@ static void *work(void *arg)
                 job->on_framerate(job->framerate, job->framerate_user);
             if (job->on_defogging)
                 job->on_defogging(job->defogging_user);
+            if (job->player) {
+                av_packet_unref(packet);
+                continue;
+            }
             int64_t shift = av_rescale_q(job->start, (AVRational){1, 1000}, st->time_base);
             if (packet->pts != AV_NOPTS_VALUE)
                 packet->pts -= shift;
@@ -254,7 +289,7 @@ static void *work(void *arg)
         }
     }
 done:
-    for (int i = 0; i < job->count; i++) {
+    for (int i = 0; !job->player && i < job->count; i++) {
         int trailer = av_write_trailer(job->stream[i].oc);
         error = error < 0 ? error : trailer;
     }
@@ -282,7 +317,7 @@ static Job *launch(Job *job, const char *in[2], const char *out[2], const char *
             stream->job = job;
             if (avformat_find_stream_info(stream->ic, NULL) < 0)
                 code = OpenInputFailed;
-            else if (open_output(stream, out[i], format) < 0)
+            else if (!job->player && open_output(stream, out[i], format) < 0)
                 code = OpenOutputFailed;
         }
         if (code != Success)
@@ -352,6 +387,18 @@ void Transcoder_Dtor(Job *job)
     pthread_join(job->thread, NULL);
     close_job(job);
 }
+
+Job *new_Player(const struct PlayerInit *p)
+{
+    Job *job = new_job();
+    job->player = 1;
+    job->on_stop = p->stop_callback;
+    job->stop_user = p->stop_user_data;
+    const char *in[2] = { p->major_url };
+    return launch(job, in, NULL, NULL, p->open_callback, p->open_user_data);
+}
+void Player_Dtor(Job *job) { Transcoder_Dtor(job); }
+
 int64_t GetDuration_Transcoder(Job *job) { return job->duration; }
 int64_t GetPosition_Transcoder(Job *job) { return job->position; }
 int64_t GetCurrentFramerate(Job *job) { return job->framerate; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -50,8 +51,8 @@ public class Tests
     static Transcoder StartPaused(string clip, ManualResetEventSlim done)
     {
         Transcoder transcoder = null;
-        using var created = new ManualResetEventSlim();
-        using var paused = new ManualResetEventSlim();
+        var created = new ManualResetEventSlim();
+        var paused = new ManualResetEventSlim();
         transcoder = new Transcoder(new Transcoder.InitParameterTranscodeInternalIO
         {
             in_major_url = clip, out_url = clip + ".nut", stoped_callback = _ => done.Set(),
@@ -239,5 +240,28 @@ public class Tests
         }
         using (new Transcoder(new Transcoder.InitParameterTranscodeInternalIO { in_major_url = clip, out_url = clip + ".missing/out.nut", open_callback = open })) { }
         Assert.Equal(new[] { ErrorCode.StreamError, ErrorCode.OpenInputFailed, ErrorCode.OpenOutputFailed }, codes);
+    }
+
+    [Fact]
+    public void PlaysAtRealTimeUntilTheEndOrDispose()
+    {
+        string clip = Clip(1);
+        var codes = new List<ErrorCode>();
+        using var stopped = new ManualResetEventSlim();
+        Player.InitParameter Play(string url) => new()
+        {
+            major_url = url, open_callback = (code, desc, _) => codes.Add(code), stop_callback = _ => stopped.Set(),
+        };
+        var clock = Stopwatch.StartNew();
+        using (new Player(Play(clip)))
+            Assert.True(stopped.Wait(5000));
+        Assert.InRange(clock.ElapsedMilliseconds, 800, 5000);
+        stopped.Reset();
+        clock.Restart();
+        new Player(Play(clip)).Dispose();
+        Assert.True(stopped.IsSet);
+        Assert.InRange(clock.ElapsedMilliseconds, 0, 800);
+        new Player(Play(clip + ".missing")).Dispose();
+        Assert.Equal(new[] { ErrorCode.Success, ErrorCode.Success, ErrorCode.OpenInputFailed }, codes);
     }
 }
