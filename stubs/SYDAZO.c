@@ -150,7 +150,6 @@ struct Job {
     Stream stream[2];
     int count, paused, stop, player;
     int64_t duration, position, framerate, start, end; /* start and end: percent until the job starts */
-    int64_t begin; /* when the worker started, in ms of CLOCK_REALTIME */
     pthread_t thread;
     pthread_mutex_t mutex;
     pthread_cond_t cond;
@@ -219,10 +218,9 @@ static void close_job(Job *job)
     }
 }
 
-/* Waits while the job is paused, and a player until the position's time has come; answers whether it is to stop. */
-static int hold(Job *job, int64_t position)
+/* Waits while the job is paused, and a player until due (ms of CLOCK_REALTIME); answers whether it is to stop. */
+static int hold(Job *job, int64_t due)
 {
-    int64_t due = job->begin + position;
     struct timespec at = { due / 1000, due % 1000 * 1000000 };
     pthread_mutex_lock(&job->mutex);
     while (job->paused && !job->stop)
@@ -242,7 +240,7 @@ static void *work(void *arg)
     int error = 0;
     struct timespec now;
     clock_gettime(CLOCK_REALTIME, &now);
-    job->begin = now.tv_sec * 1000 + now.tv_nsec / 1000000;
+    int64_t begin = now.tv_sec * 1000 + now.tv_nsec / 1000000;
     for (int live = 1; live;) {
         live = 0;
         for (int i = 0; i < job->count; i++) {
@@ -255,7 +253,7 @@ static void *work(void *arg)
             int64_t position = ts == AV_NOPTS_VALUE ? job->position
                 : av_rescale_q(ts, st->time_base, (AVRational){1, 1000})
                     - (stream->ic->start_time == AV_NOPTS_VALUE ? 0 : stream->ic->start_time / 1000);
-            if (hold(job, position))
+            if (hold(job, begin + position))
                 goto done;
             if (position >= job->end)
                 stream->eof = 1;
