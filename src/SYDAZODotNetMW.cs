@@ -17,25 +17,22 @@ namespace EvleLin
 
         public unsafe int GetGPUCount()
         {
-            int cnt = Nativemethods.GetGPUCount(this._NativeGPUUtils);
-            return cnt;
+            return Nativemethods.GetGPUCount(this._NativeGPUUtils);
         }
 
         public unsafe IntPtr GetGPUDescription(int index)
         {
-            IntPtr ptr = Nativemethods.GetGPUDescription(this._NativeGPUUtils, index);
-            return ptr;
+            return Nativemethods.GetGPUDescription(this._NativeGPUUtils, index);
         }
 
         unsafe private void ReleaseUnmanagedResources()
         {
-            SYDAZO.GPUUtils*  __nativePointer = this._NativeGPUUtils;
-                if(__nativePointer != null)
+            SYDAZO.GPUUtils*  pointer = this._NativeGPUUtils;
+                if(pointer != null)
                 {
-                    SYDAZO.GPUUtils*  pointer = __nativePointer;
                     Nativemethods.Instance_GPUUtils_Dtor(pointer);
                     Nativemethods.delete_(pointer);
-                    this._NativeGPUUtils = ((SYDAZO.GPUUtils*)0);
+                    this._NativeGPUUtils = null;
                 }
         }
 
@@ -65,26 +62,25 @@ namespace EvleLin
 
         unsafe private void ReleaseUnmanagedResources()
         {
-            SYDAZO.VProber*  __nativePointer = this._NativeProber;
-                if(__nativePointer != null)
+            SYDAZO.VProber*  pointer = this._NativeProber;
+                if(pointer != null)
                 {
-                    SYDAZO.VProber*  pointer = __nativePointer;
                     Nativemethods.Instance_VProber_Dtor(pointer);
                     Nativemethods.delete_(pointer);
-                    this._NativeProber = ((SYDAZO.VProber*)0);
+                    this._NativeProber = null;
                 }
         }
 
         public unsafe long GetDuration()
         {
             SYDAZO.VProber* ptr = this._NativeProber;
-            return  (ptr != null)  ?  Nativemethods.GetDuration(ptr)  :  ((long)0);
+            return  (ptr != null)  ?  Nativemethods.GetDuration(ptr)  :  0;
         }
 
         public unsafe long GetBitrate()
         {
             SYDAZO.VProber* ptr = this._NativeProber;
-            return  (ptr != null)  ?  Nativemethods.GetBitrate(ptr)  :  ((long)0);
+            return  (ptr != null)  ?  Nativemethods.GetBitrate(ptr)  :  0;
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
@@ -126,8 +122,7 @@ namespace EvleLin
 
         public static MetaDataAssemblyType GetMetaDataAssemblyType(int index)
         {
-            SYDAZOMetaDataAssemblyType vtype = Nativemethods.PluginUtils_GetMetaDataAssemblyType(index);
-            return (MetaDataAssemblyType)vtype;
+            return (MetaDataAssemblyType)Nativemethods.PluginUtils_GetMetaDataAssemblyType(index);
         }
 
         public static int GetMetaDataProviderCount()
@@ -137,8 +132,7 @@ namespace EvleLin
 
         public static MetaDataProviderType GetMetaDataProviderType(int index)
         {
-            SYDAZOMetaDataProviderType vtype = Nativemethods.PluginUtils_GetMetaDataProviderType(index);
-            return (MetaDataProviderType)vtype;
+            return (MetaDataProviderType)Nativemethods.PluginUtils_GetMetaDataProviderType(index);
         }
     }
 
@@ -232,13 +226,12 @@ namespace EvleLin
 
         unsafe private void ReleaseNative()
         {
-            SYDAZO.Player*  __nativePointer = this._NativePlayer;
-            if(__nativePointer != null)
+            SYDAZO.Player*  pointer = this._NativePlayer;
+            if(pointer != null)
             {
-                SYDAZO.Player*  pointer = __nativePointer;
                 Nativemethods.Player_Dtor(pointer);
                 Nativemethods.delete_(pointer);
-                this._NativePlayer = ((SYDAZO.Player*)0);
+                this._NativePlayer = null;
             }
         }
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
@@ -428,31 +421,30 @@ namespace EvleLin
         unsafe private void ReleaseUnmanagedResources()
         {
              
-                SYDAZO.Transcoder*  __nativePointer = this._NativeTranscoder;
-                if(__nativePointer != null)
+                SYDAZO.Transcoder*  pointer = this._NativeTranscoder;
+                if(pointer != null)
                 {
-                    SYDAZO.Transcoder*  pointer = __nativePointer;
                     Nativemethods.Transcoder_Dtor(pointer);
                     Nativemethods.delete_(pointer);
-                    this._NativeTranscoder = ((SYDAZO.Transcoder*)0);
+                    this._NativeTranscoder = null;
                 }
         }
         public unsafe long GetDuration()
         {
             SYDAZO.Transcoder* ptr = this._NativeTranscoder;
-            return  (ptr != null)  ?  Nativemethods.GetDuration_Transcoder(ptr)  :  ((long)0);
+            return  (ptr != null)  ?  Nativemethods.GetDuration_Transcoder(ptr)  :  0;
         }
 
         public unsafe long GetPosition()
         {
             SYDAZO.Transcoder* ptr = this._NativeTranscoder;
-            return  (ptr != null)  ?  Nativemethods.GetPosition_Transcoder(ptr)  :  ((long)0);
+            return  (ptr != null)  ?  Nativemethods.GetPosition_Transcoder(ptr)  :  0;
         }
 
         public unsafe long GetCurrentFramerate()
         {
             SYDAZO.Transcoder* ptr = this._NativeTranscoder;
-            return (ptr != null) ? Nativemethods.GetCurrentFramerate(ptr) : ((long)0);
+            return (ptr != null) ? Nativemethods.GetCurrentFramerate(ptr) : 0;
         }
 
         public unsafe void WindowResize(int width, int height)
@@ -627,7 +619,7 @@ namespace EvleLin
         public void Dispose()
         {
             this.Dispose(true);
-            System.GC.SuppressFinalize(this);
+            GC.SuppressFinalize(this);
         }
  
         public delegate void EOFCallback(IntPtr user_data);
