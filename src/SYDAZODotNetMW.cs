@@ -575,25 +575,25 @@ namespace EvleLin
             SYDAZO.Transcoder* ptr = this._NativeTranscoder;
             if (ptr != null)
             {
-                SYDAZOViewAngleControlType sydaZo_ViewAngle_Control_Type;
+                SYDAZOViewAngleControlType type;
                 switch (view_angle_control_type)
                 {
 
                     case ViewAngleControlType.ViewAngleAdd :
-                        sydaZo_ViewAngle_Control_Type = SYDAZOViewAngleControlType.ViewAngleAdd;
+                        type = SYDAZOViewAngleControlType.ViewAngleAdd;
                         break;
                     case ViewAngleControlType.ViewAngleSub:
-                        sydaZo_ViewAngle_Control_Type = SYDAZOViewAngleControlType.ViewAngleSub;
+                        type = SYDAZOViewAngleControlType.ViewAngleSub;
                         break;
                     case ViewAngleControlType.ViewAngleStop:
-                        sydaZo_ViewAngle_Control_Type = SYDAZOViewAngleControlType.ViewAngleStop;
+                        type = SYDAZOViewAngleControlType.ViewAngleStop;
                         break;
                     default:
-                        sydaZo_ViewAngle_Control_Type = SYDAZOViewAngleControlType.ViewAngleAdd;
+                        type = SYDAZOViewAngleControlType.ViewAngleAdd;
                         break;
                 }
 
-                Nativemethods.TriggerViewAngleControl(ptr, sydaZo_ViewAngle_Control_Type);
+                Nativemethods.TriggerViewAngleControl(ptr, type);
             }
         }
 
