@@ -1,7 +1,5 @@
 using System;
-using System.Security;
 using System.Runtime.InteropServices;
-using System.Data.Common;
 
 
 namespace EvleLin
@@ -36,7 +34,7 @@ namespace EvleLin
                 }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if(disposing)
             {
@@ -83,7 +81,7 @@ namespace EvleLin
             return  (ptr != null)  ?  Nativemethods.GetBitrate(ptr)  :  0;
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if(disposing)
             {
@@ -234,7 +232,7 @@ namespace EvleLin
                 this._NativePlayer = null;
             }
         }
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if(disposing)
             {
@@ -456,7 +454,7 @@ namespace EvleLin
             }
         }
 
-        public unsafe void Pause([MarshalAs(UnmanagedType.U1)]  bool is_pause)
+        public unsafe void Pause(bool is_pause)
         {
             SYDAZO.Transcoder* ptr = this._NativeTranscoder;
             if (ptr != null)
@@ -606,7 +604,7 @@ namespace EvleLin
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if(disposing)
             {
